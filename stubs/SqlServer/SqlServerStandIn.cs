@@ -14,7 +14,8 @@ using Microsoft.Data.Sqlite;
 
 public static class SqlServerStandIn
 {
-    static readonly byte[] NVarChar = Convert.FromHexString("E7401F0904D00034"); // NVARCHAR(4000) + collation
+    // A column's or OUTPUT parameter's type: user type 0, nullable, NVARCHAR(4000) with the collation.
+    static readonly byte[] NullableNVarChar = Convert.FromHexString("00000000" + "0100" + "E7401F" + "0904D00034");
     static readonly Encoding VarChar = CodePagesEncodingProvider.Instance.GetEncoding(1252);
     static readonly byte[] Prelogin = Convert.FromHexString("0000100006" + "0100160001" + "0400170001" + "FF" + "100000000000" + "02" + "00");
     static readonly byte[] Login = Convert.FromHexString("E30800070509" + "04D0003400" + "AD12000174000004" + "04" +
@@ -145,9 +146,7 @@ public static class SqlServerStandIn
                         w.Write((ushort)reader.FieldCount);
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            w.Write(0);
-                            w.Write((ushort)1); // nullable
-                            w.Write(NVarChar);
+                            w.Write(NullableNVarChar);
                             Name(w, reader.GetName(i));
                         }
                         while (reader.Read())
@@ -156,8 +155,9 @@ public static class SqlServerStandIn
                             bool firstRow = first.Count == 0;
                             for (int i = 0; i < reader.FieldCount; i++)
                             {
-                                if (firstRow) first.TryAdd(reader.GetName(i), reader.GetValue(i));
-                                Value(w, reader.GetValue(i));
+                                object value = reader.GetValue(i);
+                                if (firstRow) first.TryAdd(reader.GetName(i), value);
+                                Value(w, value);
                             }
                         }
                     } while (reader.NextResult());
@@ -169,9 +169,7 @@ public static class SqlServerStandIn
                     w.Write((ushort)i);
                     Name(w, parameters[i].Name);
                     w.Write((byte)1);
-                    w.Write(0);
-                    w.Write((ushort)1);
-                    w.Write(NVarChar);
+                    w.Write(NullableNVarChar);
                     Value(w, first.GetValueOrDefault(parameters[i].Name.TrimStart('@')));
                 }
                 Done(w, 0);
