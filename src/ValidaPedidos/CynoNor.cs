@@ -8,7 +8,7 @@ namespace CynoNor
         public string getIsValid(string _sp, string _op, string _UserName, string _Password, string _strConnectionString)
         {
             string _sResult = string.Empty;
-            SqlConnection _cnn = new SqlConnection(_strConnectionString);
+            using SqlConnection _cnn = new SqlConnection(_strConnectionString);
             _cnn.Open();
             SqlCommand _cmd = new SqlCommand(_sp, _cnn) { Parameters = { { "@op", SqlDbType.VarChar, 30 } } };
             _cmd.CommandType = CommandType.StoredProcedure;
@@ -123,7 +123,7 @@ namespace CynoNor
         {
             string _resultado = string.Empty;            
             try {
-                SqlConnection _cnn = new SqlConnection(_strConnectionString);
+                using SqlConnection _cnn = new SqlConnection(_strConnectionString);
                 _cnn.Open();
 
                 SqlCommand _cmd = new SqlCommand(_Option0, _cnn);

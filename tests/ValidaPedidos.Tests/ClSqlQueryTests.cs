@@ -1,16 +1,18 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using CynoNor;
 using Xunit;
 
 // The three jobs of ClSqlQuery against the stand-in SQL Server, loaded with the example's database.
+// The pool holds one connection, so a call that leaves its connection open makes the next one time out.
 public class ClSqlQueryTests
 {
     static readonly string Cnn = "Server=127.0.0.1," +
         ((IPEndPoint)SqlServerStandIn.Start(Path.Combine(AppContext.BaseDirectory, "pedidos.sql"), 0).LocalEndpoint).Port +
-        ";User ID=sa;Password=x;Encrypt=false";
+        ";User ID=sa;Password=x;Encrypt=false;Max Pool Size=1;Connect Timeout=2";
     const string o = "";
     readonly ClSqlQuery query = new ClSqlQuery();
 
@@ -45,12 +47,15 @@ public class ClSqlQueryTests
     }
 
     [Fact]
-    public void AnUnknownProcedureComesBackAsEachJobsError()
+    public void AnUnknownProcedureComesBackAsEachJobsErrorAndFreesTheConnection()
     {
+        Assert.Throws<SqlException>(() => query.getIsValid("sp_NoExiste", "login", "C001", "secreto", Cnn));
+        Assert.Equal("EMP01", query.getIsValid("sp_ValidaCliente", "login", "C001", "secreto", Cnn));
         DataTable dt = Resumen("sp_NoExiste", "C001");
         Assert.Equal("error: Could not find stored procedure 'sp_NoExiste'.", dt.Rows[0]["err"]);
         Assert.Equal("error 202002: Could not find stored procedure 'sp_NoExiste'.", dt.Rows[0]["descErr"]);
         Assert.Equal("Error. Al actualizar registro. Could not find stored procedure 'sp_NoExiste'.",
             Actualiza("sp_NoExiste", "P100", "Surtido"));
+        Assert.Equal("1", Actualiza("sp_ActualizaPedido", "P101", "Surtido"));
     }
 }
