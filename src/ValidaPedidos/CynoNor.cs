@@ -102,8 +102,8 @@ namespace CynoNor
                 DataTable dTVacia = new DataTable() {Columns = { "err", "descErr" } };
                 _cnn.Close();
                 DataRow vErr = dTVacia.NewRow();
-                vErr["err"] = "error: " + ex.Message.ToString();
-                vErr["descErr"] = "error 202002: " + ex.Message.ToString();
+                vErr["err"] = "error: " + ex.Message;
+                vErr["descErr"] = "error 202002: " + ex.Message;
                 dTVacia.Rows.Add(vErr);
                 return dTVacia;
             }
@@ -254,7 +254,7 @@ namespace CynoNor
                 return _resultado;
 
             } catch (Exception ex) {
-                return "Error. Al actualizar registro. " + ex.Message.ToString();
+                return "Error. Al actualizar registro. " + ex.Message;
             }
         }
 
